@@ -3,7 +3,6 @@ using LibUsbDotNet;
 using LibUsbDotNet.Main;
 using System.Threading;
 using System.IO;
-using Microsoft.WindowsAPICodePack.Taskbar;
 
 namespace QuateRel
 {

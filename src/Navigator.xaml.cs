@@ -3,7 +3,6 @@ using System.Windows.Controls;
 using System.Windows.Threading;
 using System.Resources;
 using System.Media;
-using Microsoft.WindowsAPICodePack.Taskbar;
 
 namespace QuateRel
 {

@@ -6,7 +6,6 @@ using System.Windows.Input;
 using System.Windows.Navigation;
 using System.Diagnostics;
 using System.Reflection;
-using QuateRel.Technician;
 
 namespace QuateRel
 {
@@ -51,31 +50,31 @@ namespace QuateRel
       if (((Button)sender).Name.Equals(btnIsis.Name))
       {
           MainWindow.Device = SelectedDevice.Isis;
-          Technician.Technician.Device = SelectedDevice.Isis;
+          Technician.Device = SelectedDevice.Isis;
           NavigationService.Navigate(new Uri("MainWindow.xaml", UriKind.Relative));
       }
       else if (((Button)sender).Name.Equals(btnCardiomax.Name))
       {
           MainWindow.Device = SelectedDevice.CardioMax;
-          Technician.Technician.Device = SelectedDevice.CardioMax;
+          Technician.Device = SelectedDevice.CardioMax;
           NavigationService.Navigate(new Uri("MainWindow.xaml", UriKind.Relative));
       }
       else if (((Button)sender).Name.Equals(btnDualmax.Name))
       {
           MainWindow.Device = SelectedDevice.DualMax;
-          Technician.Technician.Device = SelectedDevice.DualMax;
+          Technician.Device = SelectedDevice.DualMax;
           NavigationService.Navigate(new Uri("MainWindow.xaml", UriKind.Relative));
       }
       else if (((Button)sender).Name.Equals(btnIon.Name))
       {
           MainWindow.Device = SelectedDevice.Ion;
-          Technician.Technician.Device = SelectedDevice.Ion;
+          Technician.Device = SelectedDevice.Ion;
           NavigationService.Navigate(new Uri("MainWindow.xaml", UriKind.Relative));
       }
       else if (((Button)sender).Name.Equals(btnInmax.Name))
       {
           MainWindow.Device = SelectedDevice.InMax;
-          Technician.Technician.Device = SelectedDevice.InMax;
+          Technician.Device = SelectedDevice.InMax;
           NavigationService.Navigate(new Uri("MainWindow.xaml", UriKind.Relative));
       }
       else if (((Button)sender).Name.Equals(btnClose.Name))
