@@ -41,7 +41,8 @@ namespace QuateRel
         /// </summary>
         private string recordingsFolder = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
         /// <summary>
-        /// Full paths read by FillRecordingsList; only Open fills it.
+        /// Full paths read by FillRecordingsList; Open fills it with the chosen files and Download
+        /// with the files it writes.
         /// </summary>
         private List<string> recordingsListFiles = new List<string>();
 
@@ -118,6 +119,7 @@ namespace QuateRel
             if (folderPicker.ShowDialog().Equals(CommonFileDialogResult.Ok))
             {
                 recordingsList.Clear();
+                recordingsListFiles.Clear();
                 recordingsFolder = folderPicker.FileName;
                 DoWork_Communication();
             }
@@ -516,6 +518,7 @@ namespace QuateRel
                         // FileMode.Create overwrites an existing file with the same key.
                         FileStream recordingFile = new FileStream(string.Format(@"{0}\{1}.wav", recordingsFolder, key), FileMode.Create, FileAccess.ReadWrite, FileShare.ReadWrite);
                         BinaryWriter bWrite = new BinaryWriter(recordingFile);
+                        recordingsListFiles.Add(recordingFile.Name);
 
                         bWrite.Write(header);
 
