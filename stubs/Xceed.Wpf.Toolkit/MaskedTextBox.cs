@@ -29,7 +29,7 @@ namespace Xceed.Wpf.Toolkit
             MaskedTextProvider provider = new MaskedTextProvider(this.Mask);
             if (provider.Set(proposed))
             {
-                this.Text = provider.ToString(false, true);
+                this.Text = provider.ToString(false, true, 0, provider.LastAssignedPosition + 1);
                 this.SelectionStart = this.Text.Length;
             }
         }
