@@ -28,7 +28,7 @@ namespace QuateRel
         /// </summary>
         public static Event FromDeaPackage(byte[] package)
         {
-            return Read(package, 13, 30, 43, Communication.DEA_PACK_POINTS_SIZE, string.Empty);
+            return Read(package, 13, 30, 43, Communication.DEA_PACK_POINTS_SIZE, -1);
         }
 
         /// <summary>
@@ -36,14 +36,14 @@ namespace QuateRel
         /// </summary>
         public static Event FromOrdinaryEvent(byte[] file)
         {
-            return Read(file, 60, 60, Communication.ORD_EV_PACK_HEADER_SIZE, Communication.ORD_EV_PACK_POINTS_SIZE / 2,
-                file.Length < 180 ? string.Empty : Ascii(file, 120, 60));
+            return Read(file, 60, 60, Communication.ORD_EV_PACK_HEADER_SIZE, Communication.ORD_EV_PACK_POINTS_SIZE / 2, 120);
         }
 
         /// <summary>
-        /// Refuses data shorter than the layout with InvalidDataException.
+        /// Refuses data shorter than the layout with InvalidDataException. A custom event's text
+        /// stands at textAt, when the family has one (else -1).
         /// </summary>
-        private static Event Read(byte[] data, int patientAt, int patientLength, int pointsAt, int pointsCount, string customText)
+        private static Event Read(byte[] data, int patientAt, int patientLength, int pointsAt, int pointsCount, int textAt)
         {
             if (data.Length < pointsAt + 2 * pointsCount)
                 throw new InvalidDataException();
@@ -58,7 +58,7 @@ namespace QuateRel
             {
                 Date = string.Format("{0:00}/{1:00}/{2}", data[0], data[1], 2000 + data[2]),
                 Hour = string.Format("{0:00}:{1:00}:{2:00}", data[3], data[4], data[5]),
-                Data = EventText(data[6], (data[11] << 8) | data[12], customText),
+                Data = EventText(data[6], (data[11] << 8) | data[12], textAt < 0 ? string.Empty : Ascii(data, textAt, 60)),
                 Patient = Ascii(data, patientAt, patientLength),
                 Sensibility = string.Format("{0} mm/mV", data[7]),
                 Speed = string.Format("{0} mm/s", data[8]),

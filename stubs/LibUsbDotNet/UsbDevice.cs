@@ -162,8 +162,7 @@ namespace LibUsbDotNet
             else if (endpoint is UsbEndpointWriter)
             {
                 byte[] packet = (byte[])buffer.Clone();
-                lock (outPackets)
-                    this.Written((WriteEndpointID)endpoint.EpNum).Add(packet);
+                this.Written((WriteEndpointID)endpoint.EpNum).Add(packet);
                 transferLength = packet.Length;
             }
             else
