@@ -297,8 +297,8 @@ namespace QuateRel
         /// </summary>
         private bool RequestEvents(string folder, MessageQuateRel msg, List<string> files)
         {
-            byte[] count = ReadPart(deaEvents ? Communication.DEA_EVENTS_INFO : Communication.ORD_EVENTS_INFO,
-                deaEvents ? Communication.DEA_EVENTS_INFO : Communication.ORD_EVENTS_INFO, 0, 2);
+            byte info = deaEvents ? Communication.DEA_EVENTS_INFO : Communication.ORD_EVENTS_INFO;
+            byte[] count = ReadPart(info, info, 0, 2);
 
             if (count == null || count.Length == 0)
                 return false;
