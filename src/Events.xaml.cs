@@ -1,10 +1,11 @@
 /*
  * Layout of the event exchanges and of the event files.
  *
- * Requests: SendUsbCommand(READ_EVENTS, what, high, low), where what names what is read and
- * high:low is the event number, counted from 0.
- * Replies: 0x55 at byte 0 and the answer's command at byte 4; what the device sends starts at
- * byte 6. A reply with END_EVENTS at byte 4 means the device holds no more events.
+ * Requests: SendUsbCommand(READ_EVENTS, what, low, high), where what names what is read and
+ * low, high are the event number's low and high bytes, counted from 0.
+ * Replies: read into 2048 bytes (more where a package is longer); 0x55 at byte 0 and the
+ * answer's command at byte 4; what the device sends starts at byte 6. A reply with END_EVENTS at
+ * byte 4 means the device holds no more events.
  *
  * Count: what is DEA_EVENTS_INFO or ORD_EVENTS_INFO; the reply names it again at byte 4 and holds
  * the number of stored events at bytes 6-7, big-endian. A DEA count is at most DEA_NUM_PACKAGES.
@@ -24,10 +25,10 @@
  * ORD_EV_PACK_HEADER_SIZE bytes:
  *   0-12 event block (zero up to 59), 60-119 patient's name, 120-179 the text of a custom event
  *   (both ASCII, zero-padded).
- * Then the points, ORD_EV_PACK_POINTS_SIZE bytes of 2-byte points, big-endian signed, in parts
- * of ORD_PACK_POINTS_SIZE bytes (the last one shorter): the first part with
- * what = ORD_EVENTS_PACK_PTS_HEAD, every other with ORD_EVENTS_PACK_PTS_TAIL. Every reply names
- * ORD_EVENTS_PACK at byte 4.
+ * Then the points, ORD_EV_PACK_POINTS_SIZE bytes of 2-byte points, big-endian signed, in three
+ * parts: ORD_PACK_POINTS_SIZE bytes with what = ORD_EVENTS_PACK_PTS_HEAD, then two with
+ * ORD_EVENTS_PACK_PTS_TAIL, ORD_PACK_POINTS_SIZE bytes and the remainder (1734 bytes). Every reply
+ * names ORD_EVENTS_PACK at byte 4.
  * A .ev file holds the header followed by the points.
  */
 using System;
@@ -352,11 +353,12 @@ namespace QuateRel
                 return header;
 
             List<byte> ev = new List<byte>(header);
-            int size = Communication.ORD_EV_PACK_HEADER_SIZE + Communication.ORD_EV_PACK_POINTS_SIZE;
 
-            for (byte part = Communication.ORD_EVENTS_PACK_PTS_HEAD; ev.Count < size; part = Communication.ORD_EVENTS_PACK_PTS_TAIL)
+            for (int part = 0; part < 3; part++)
             {
-                byte[] points = ReadPart(part, Communication.ORD_EVENTS_PACK, n, Math.Min(Communication.ORD_PACK_POINTS_SIZE, size - ev.Count));
+                // The third part carries the remainder of the points.
+                byte[] points = ReadPart(part == 0 ? Communication.ORD_EVENTS_PACK_PTS_HEAD : Communication.ORD_EVENTS_PACK_PTS_TAIL, Communication.ORD_EVENTS_PACK, n,
+                    part < 2 ? Communication.ORD_PACK_POINTS_SIZE : Communication.ORD_EV_PACK_POINTS_SIZE - 2 * Communication.ORD_PACK_POINTS_SIZE);
 
                 if (points == null || points.Length == 0)
                     return null;
@@ -375,14 +377,14 @@ namespace QuateRel
         {
             byte[] reply;
 
-            if (!usbConnection.SendUsbCommand(Communication.READ_EVENTS, what, (byte)(n >> 8), (byte)n)
-                || !usbConnection.GetBufferUSB(out reply, size + 6, 0) || reply[0] != Communication.HEADER)
+            if (!usbConnection.SendUsbCommand(Communication.READ_EVENTS, what, (byte)n, (byte)(n >> 8))
+                || !usbConnection.GetBufferUSB(out reply, Math.Max(2048, size + 6), 0) || reply[0] != Communication.HEADER)
                 return null;
 
             if (reply[4] == Communication.END_EVENTS)
                 return new byte[0];
 
-            return reply[4] == answer ? reply.Skip(6).ToArray() : null;
+            return reply[4] == answer ? reply.Skip(6).Take(size).ToArray() : null;
         }
         #endregion
 
