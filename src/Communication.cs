@@ -458,7 +458,7 @@ namespace QuateRel
 
             if (tentativas == tries)
             {
-                if (buffer[0] != 0x55 || (buffer[5] != expectedValue && buffer[6] != expectedValue2))
+                if (buffer[0] != 0x55 || (buffer[6] != expectedValue && buffer[6] != expectedValue2))
                 {
                     bufferSize[0] = 0;
                     return bufferSize;

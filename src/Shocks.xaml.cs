@@ -10,6 +10,7 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
+using QuateRel.Resources;
 
 
 namespace QuateRel
@@ -33,6 +34,13 @@ namespace QuateRel
         public Shocks(Visibility visibility)
         {
             this.InitializeComponent();
+
+            this.titleShock.Text = Strings.TitlePgShock;
+            this.textCbFst.Text = Strings.FstShock;
+            this.textCbSnd.Text = Strings.SndShock;
+            this.textCbTrd.Text = Strings.TrdShock;
+            this.txtBtnSend.Text = Strings.SendShock;
+            this.textPassShock.Text = Strings.ShockSequence;
 
             this.Visibility = visibility;
         }

@@ -131,6 +131,16 @@ namespace QuateRel.Tests
             Assert.Equal(new byte[2], communication.ProccessAnswerIon(0xAA, 0xCC, 1));
         }
 
+        [Fact]
+        public void ProccessAnswerIonTakesAnAnswerOf0xAAOnTheLastTry()
+        {
+            Open(7358, 3);
+            device.QueuePacket(ReadEndpointID.Ep01, Packet(0x0B));
+            device.QueuePacket(ReadEndpointID.Ep01, Packet(0x0B, 0xAA));
+
+            Assert.Equal(0xAA, communication.ProccessAnswerIon(0xAA, 0xCC, 2)[6]);
+        }
+
         [Theory]
         [InlineData(true)]
         [InlineData(false)]
