@@ -105,13 +105,15 @@ namespace QuateRel
                 catch (Exception e)
                 {
                     // Only the device-not-available error is reported to the user. Any other
-                    // exception leaves result false without a message.
+                    // exception leaves result false without a message. Either way the device and
+                    // its service are released.
                     if (e.HResult == E_DEVICE_NOT_AVAILABLE)
                     {
                         new QuateRel.MessageQuateRel(QuateRel.MessageButtons.OK, QuateRel.Resources.Strings.BluetoothErrorDeviceNotFound,
                             MessageText.BluetoothDeviceNotFound);
                         result = false;
                     }
+                    BluetoothDisconnect();
                 }
                 return result;
             }
@@ -174,6 +176,14 @@ namespace QuateRel
                 // lowercase to match.
                 mainService = gattDeviceServicesResult.Services.AsEnumerable().Where(x => x.Uuid.ToString() == mainServiceName)
                                     .FirstOrDefault();
+                // Only the main service is kept; the other services are released here.
+                foreach (GattDeviceService service in gattDeviceServicesResult.Services)
+                {
+                    if (service != mainService)
+                    {
+                        service.Dispose();
+                    }
+                }
 
                 if (mainService != null)
                 {
@@ -245,7 +255,6 @@ namespace QuateRel
         public async Task<bool> ReceiveDataBluetoothLEDevice(Byte[] OutputBuffer, ushort TimeoutMiliseconds)
         {
             bool Succeded = false;
-            PackageReceived = false;
 
             try
             {
@@ -289,7 +298,7 @@ namespace QuateRel
                 }
 
                 // Runs on success, CRC failure and timeout alike, so the next frame starts from an
-                // empty buffer.
+                // empty buffer and a cleared flag. A frame that arrived before this call is kept.
                 ClearControlVariables();
 
                 CancelTokenForPackage.Dispose();
@@ -317,9 +326,11 @@ namespace QuateRel
 
             // When the timeout expires the write is cancelled and throws.
             // SendDataBluetoothLEDevice catches it and returns false.
-            CancellationTokenSource CancelTokenForBluetooth = new CancellationTokenSource((int)TimeoutMiliseconds);
-
-            var stsResult = await Characteristic.WriteValueAsync(writer).AsTask(CancelTokenForBluetooth.Token);
+            GattCommunicationStatus stsResult;
+            using (CancellationTokenSource CancelTokenForBluetooth = new CancellationTokenSource((int)TimeoutMiliseconds))
+            {
+                stsResult = await Characteristic.WriteValueAsync(writer).AsTask(CancelTokenForBluetooth.Token);
+            }
 
             if (stsResult == GattCommunicationStatus.Success)
             {
@@ -385,6 +396,7 @@ namespace QuateRel
         {
             DownloadPackageSize = 0;
             ValidDownload = false;
+            PackageReceived = false;
 
             data.Clear();
             data = new List<byte>();

@@ -135,8 +135,8 @@ namespace QuateRel
                     wholeUsbDevice.ClaimInterface(0);
                 }
 
-                // UsbErrorEvent is static on UsbDevice, so the subscription belongs to the library
-                // rather than to this device.
+                // UsbErrorEvent is static on UsbDevice, so CloseConnection removes this
+                // subscription again.
                 UsbDevice.UsbErrorEvent += UsbErrorEvent;
                 return true;
             }
@@ -168,6 +168,7 @@ namespace QuateRel
                     usbDevice.Close();
                 }
                 usbDevice = null;
+                UsbDevice.UsbErrorEvent -= UsbErrorEvent;
 
                 // Exit releases library-wide resources, so it runs only after the device is
                 // released and closed.
