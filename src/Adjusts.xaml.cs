@@ -539,7 +539,11 @@ namespace QuateRel
         {
             int size = 8;
             byte[] msg = Encoding.UTF8.GetBytes(txbOpenMessage.Text);
-            int count = Encoding.UTF8.GetByteCount(txbOpenMessage.Text);
+            // The length byte caps the text at 247 UTF-8 bytes, cut before a character that does
+            // not fit whole, so len stays within 255.
+            int count = Math.Min(Encoding.UTF8.GetByteCount(txbOpenMessage.Text), byte.MaxValue - size);
+            while (count < msg.Length && (msg[count] & 0xC0) == 0x80)
+                count--;
             int len = count + size;
 
 
@@ -547,8 +551,6 @@ namespace QuateRel
 
             readMsg[0] = 0x55;
             readMsg[4] = 0x1B;
-            // Convert.ToByte throws OverflowException once len passes 255, which caps the text at
-            // 247 UTF-8 bytes.
             readMsg[6] = Convert.ToByte(len);
 
             for (int i = 0; i < count; i++)

@@ -432,10 +432,22 @@ namespace QuateRel
 
                     pb.label.Location = new System.Drawing.Point(25, 65);
                     pb.label.MaximumSize = new System.Drawing.Size(600, 40);
-                    pb.label.Font = new Font(pb.label.Font.ToString(), 9, System.Drawing.FontStyle.Regular);
+                    pb.label.Font = new Font(pb.label.Font.FontFamily, 9, System.Drawing.FontStyle.Regular);
                     pb.Refresh();
 
-                    if (this.UpdateDeviceVoicesLanguage(pb))
+                    // A missing voice folder or file, or a USB call that throws, fails the
+                    // transfer like any other error.
+                    bool sent;
+                    try
+                    {
+                        sent = this.UpdateDeviceVoicesLanguage(pb);
+                    }
+                    catch (Exception)
+                    {
+                        sent = false;
+                    }
+
+                    if (sent)
                     {
                         pb.label.Text = Strings.SendingVoicesSuccess;
                         pb.Refresh();

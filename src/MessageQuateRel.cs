@@ -123,6 +123,7 @@ namespace QuateRel
                     Rectangle rect = new Rectangle(0, 0, btn[0].Width, btn[0].Height);
                     path.AddRectangle(rect);
                     btn[0].Region = new Region(path); 
+                    path.Dispose();
                     btn[0].FlatStyle = FlatStyle.Flat;
                     btn[0].FlatAppearance.BorderSize = 1;
                     btn[0].Cursor = System.Windows.Forms.Cursors.Hand;
@@ -271,7 +272,7 @@ namespace QuateRel
                     label.MaximumSize = new Size(280, 50);
                     label.Text = QuateRel.Resources.Strings.TOCardiomax;
                     // TOCardiomax is the only other message with a 14-point bold face.
-                    label.Font = new Font(label.Font.ToString(), 14, FontStyle.Bold);
+                    label.Font = new Font(label.Font.FontFamily, 14, FontStyle.Bold);
                     sPanel[1].Controls.Add(label);
                     break;
 
@@ -290,14 +291,14 @@ namespace QuateRel
                     label.Location = new Point(120, 50);
                     label.AutoSize = true;
                     label.MaximumSize = new Size(80, 50);
-                    label.Font = new Font(label.Font.ToString(), 14, FontStyle.Bold);
+                    label.Font = new Font(label.Font.FontFamily, 14, FontStyle.Bold);
                     label.Text = QuateRel.Resources.Strings.ErrorMsg + Environment.NewLine;
                     label.TextAlign = ContentAlignment.MiddleCenter;
                     Label labelError = new Label();
                     labelError.Location = new Point(10, 90);
                     labelError.AutoSize = true;
                     labelError.MaximumSize = new Size(290, 50);
-                    labelError.Font = new Font(label.Font.ToString(), 9, FontStyle.Regular);
+                    labelError.Font = new Font(label.Font.FontFamily, 9, FontStyle.Regular);
                     labelError.Text = QuateRel.Resources.Strings.ErrorProblem + Environment.NewLine + QuateRel.Resources.Strings.SupportContact;
                     sPanel[1].Controls.Add(label);
                     sPanel[1].Controls.Add(labelError);
@@ -639,7 +640,7 @@ namespace QuateRel
                 label.Location = new Point(16, 65);
                 label.AutoSize = true;
                 label.MaximumSize = new Size(200, 30);
-                label.Font = new Font(label.Font.ToString(), 12, FontStyle.Bold);
+                label.Font = new Font(label.Font.FontFamily, 12, FontStyle.Bold);
                 label.Text = action;
                 label.TextAlign = ContentAlignment.MiddleLeft;
                 // White matches sPanel[1] behind it, so the label appears part of the message

@@ -626,7 +626,7 @@ namespace QuateRel
                 // Resizes the progress dialog label to fit the download text.
                 msg.label.Location = new System.Drawing.Point(25, 65);
                 msg.label.MaximumSize = new System.Drawing.Size(600, 40);
-                msg.label.Font = new System.Drawing.Font(msg.label.Font.ToString(), 9f, System.Drawing.FontStyle.Regular);
+                msg.label.Font = new System.Drawing.Font(msg.label.Font.FontFamily, 9f, System.Drawing.FontStyle.Regular);
 
                 msg.Refresh();
 

@@ -87,6 +87,7 @@ namespace QuateRel
             {
                 if (!this.usbConnection.WriteUsbEp02Buffer(readCommand))
                 {
+                    this.usbConnection.CloseConnection();
                     return false;
                 }
 
@@ -95,6 +96,7 @@ namespace QuateRel
                 // A zero first byte in the answer is taken as no valid answer.
                 if (responseCommand[0] == 0)
                 {
+                    this.usbConnection.CloseConnection();
                     return false;
                 }
 
@@ -139,9 +141,10 @@ namespace QuateRel
                 this.txtBoxTrdShock.Text = trdShock.ToString() + "J";
 
                 this.usbConnection.CloseConnection();
+                return true;
             }
 
-            return true;
+            return false;
         }
 
         /// <summary>
@@ -185,8 +188,9 @@ namespace QuateRel
                     message.Refresh();
                 }
 
-                // Success is reported only when ProccessAnswer(0x0B, 10) returns true.
-                if (!this.usbConnection.ProccessAnswer(0x0B, 10))
+                // After a sent frame, success is reported only when ProccessAnswer(0x0B, 10)
+                // returns true.
+                else if (!this.usbConnection.ProccessAnswer(0x0B, 10))
                 {
                     var message = new MessageQuateRel(MessageButtons.OK, String.Empty, MessageText.ShocksFail);
                     message.Refresh();

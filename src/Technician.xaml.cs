@@ -361,7 +361,7 @@ namespace QuateRel
             MessageQuateRel msg = new MessageQuateRel(MessageButtons.Nothing, String.Empty, MessageText.ProgressBar);
             msg.label.Location = new System.Drawing.Point(25, 65);
             msg.label.MaximumSize = new System.Drawing.Size(600, 40);
-            msg.label.Font = new System.Drawing.Font(msg.label.Font.ToString(), 9, System.Drawing.FontStyle.Regular);
+            msg.label.Font = new System.Drawing.Font(msg.label.Font.FontFamily, 9, System.Drawing.FontStyle.Regular);
             msg.pgBarMB.Value = 0;
             msg.label.Text = Strings.EraseMemoryCardPb;
             // The bar starts at 1440 while the loop allows 1584 polls. Past poll 1440 the maximum
@@ -572,7 +572,7 @@ namespace QuateRel
                 MessageQuateRel msg = new MessageQuateRel(MessageButtons.Nothing, String.Empty, MessageText.ProgressBar);
                 msg.label.Location = new System.Drawing.Point(25, 65);
                 msg.label.MaximumSize = new System.Drawing.Size(600, 40);
-                msg.label.Font = new System.Drawing.Font(msg.label.Font.ToString(), 9, System.Drawing.FontStyle.Regular);
+                msg.label.Font = new System.Drawing.Font(msg.label.Font.FontFamily, 9, System.Drawing.FontStyle.Regular);
                 msg.Refresh();
 
                 // Envia o bootloader pelo controlador ou pelo pacote HID

@@ -57,7 +57,7 @@ namespace QuateRel
         {
             string [] passwordStructure = new string [2];
             string password = GetPassword();
-            passwordStructure = password.Split('/');
+            passwordStructure = password.Split(new[] { '/' }, 2);
            
             if (passwordUser != passwordStructure[1])
             {
@@ -82,7 +82,7 @@ namespace QuateRel
 
             string[] passwordStructure = new string [2];
             string password = GetPassword();
-            passwordStructure = password.Split('/');
+            passwordStructure = password.Split(new[] { '/' }, 2);
 
             if (oldPassword != passwordStructure[0] && oldPassword != passwordStructure[1])
             {
@@ -99,7 +99,8 @@ namespace QuateRel
                 msgWrongNewPasswordSpace.Visibility = Visibility.Visible;
                 return;
             }
-            ModifyPassword(newPassword, passwordStructure[0]);
+            if (!ModifyPassword(newPassword, passwordStructure[0]))
+                return;
             msgPasswordChangeSuccessfully.Visibility = Visibility.Visible;
         }
         
@@ -129,7 +130,7 @@ namespace QuateRel
             return password;
         }
 
-        private void ModifyPassword(string password, string key)
+        private bool ModifyPassword(string password, string key)
         {
             try
             {
@@ -139,7 +140,12 @@ namespace QuateRel
                 bw.Write(key + "/" + password);
                 bw.Close();
                 filePassword.Close();
-            }catch { }
+            }catch (Exception ex)
+            {
+                new MessageQuateRel(MessageButtons.OK, ex.Message, MessageText.Exception);
+                return false;
+            }
+            return true;
         }
         
         public event EventHandler IterationsDoneChanged;
