@@ -226,6 +226,7 @@ namespace QuateRel
         /// </summary>
         private void FillRecordingsList()
         {
+            FileStream fs = null;
             try
             {
                 // Sets the UI culture so resource lookups use the chosen language.
@@ -241,7 +242,7 @@ namespace QuateRel
                     // The last file's folder wins, so playback assumes all opened files share one
                     // folder, as one multi-select dialog gives.
                     recordingsFolder = folder;
-                    FileStream fs = new FileStream(str, FileMode.Open, FileAccess.Read);
+                    fs = new FileStream(str, FileMode.Open, FileAccess.Read);
                     System.IO.FileInfo[] files = new DirectoryInfo(folder).GetFiles(strArr[strArr.Length - 1]);
                     // The whole file is read into memory to reach the header.
                     Byte[] buffer = new byte[fs.Length];
@@ -273,11 +274,11 @@ namespace QuateRel
                         // Minutes are unpadded and seconds take two digits: 125 s shows as "2:05".
                         string time = string.Format(@"{0}:{1:00}", min, totalSec - (min * 60));
 
-                        // Name keeps only the text before the first dot, and playback rebuilds the
-                        // path as Name + ".wav".
+                        // Name drops only the extension, and playback rebuilds the path as Name +
+                        // ".wav".
                         Record record = new Record
                         {
-                            Name = strArr[strArr.Length - 1].Split('.')[0],
+                            Name = Path.GetFileNameWithoutExtension(strArr[strArr.Length - 1]),
                             Size = size,
                             Length = time,
                             CreationDate = string.Format(@"{0} {1}", files[0].CreationTime.ToShortDateString(), files[0].CreationTime.ToShortTimeString())
@@ -300,6 +301,12 @@ namespace QuateRel
             catch (System.IO.IOException)
             {
                 new MessageQuateRel(MessageButtons.OK, string.Empty, MessageText.Error);
+            }
+            finally
+            {
+                // Also closes the file whose header failed to read.
+                if (fs != null)
+                    fs.Close();
             }
         }
 
@@ -362,8 +369,8 @@ namespace QuateRel
                     }
                 }
 
-                // Ending on exactly five tries is read as no reply from the device.
-                if (waitNirq == 5)
+                // A last reply without the 0x55 header is read as no reply from the device.
+                if (temp[0] != 0x55)
                 {
                     recordingsCount = 0;
                     return false;
@@ -531,18 +538,20 @@ namespace QuateRel
                             // Requests the block numbered by reqStEdhi:reqStEdlo; the first block
                             // is 1.
                             if (usbConnection.SendUsbCommand(0x15, 0x68, (byte)reqStEdlo, (byte)reqStEdhi) == false)
-                            { return false; }
+                            { bWrite.Close(); return false; }
 
                             Array.Clear(temp, 0, temp.Length);
 
                             // Two reads per request; only the second reply is checked.
                             if (!usbConnection.ReadUsbEp02Buffer(out temp, temp.Length))
                             {
+                                bWrite.Close();
                                 return false;
                             }
 
                             if (!usbConnection.ReadUsbEp02Buffer(out temp, temp.Length))
                             {
+                                bWrite.Close();
                                 return false;
                             }
 
@@ -605,9 +614,11 @@ namespace QuateRel
                 System.Threading.Thread.Sleep(1000);
                 return true;
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                throw ex;
+                // A failure such as two records in the same second or a file that can't be
+                // written ends the download as a failed transfer.
+                return false;
             }
         }
         #endregion
@@ -752,7 +763,7 @@ namespace QuateRel
             player.Stop();
 
             tbFileName.Text = string.Format(@"{0}{1}", recordingsList[listView.SelectedIndex].Name, ".wav");
-            player.Open(new Uri(string.Format(@"{0}\{1}", recordingsFolder, tbFileName.Text), UriKind.Relative));
+            player.Open(new Uri(string.Format(@"{0}\{1}", recordingsFolder, tbFileName.Text), UriKind.Absolute));
 
             Play();
         }
