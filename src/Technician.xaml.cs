@@ -46,6 +46,12 @@ namespace QuateRel
 
         private string selectedDeviceName = string.Empty;
 
+        /// <summary>
+        /// The .hex file that ConvertFileToHEX last asked the converter for, which Update_DoWork
+        /// sends as firmware.
+        /// </summary>
+        private string flashHexPath = string.Empty;
+
         #endregion Declarações
 
         #region Construtor
@@ -144,12 +150,12 @@ namespace QuateRel
             String cmd; 
 
             // Version strings containing "NT 5." put the input and output at the root of C:. All
-            // other systems use the ProgramData folder, which is the only output path that
-            // Update_DoWork reads.
+            // other systems use the ProgramData folder. flashHexPath keeps the output path.
             if (Environment.OSVersion.VersionString.Contains("NT 5."))
             {
                 // Esse caminho é para Windows XP, que nao consegue escrever no ProgramData
                 cmd = "c:\\hex55.exe c:\\DEA.out -a -parallel16 -boot -v5510:2 -o c:\\flash.hex";
+                this.flashHexPath = "c:\\flash.hex";
                 File.Copy(FileDir, "c:\\DEA.out", true);
             }
             else
@@ -161,13 +167,15 @@ namespace QuateRel
 
                 File.Copy(FileDir, @"C:\ProgramData\Galdetor\QuateRel\DEA.out", true);
                 cmd = @"c:\hex55.exe C:\ProgramData\Galdetor\QuateRel\DEA.out -a -parallel16 -boot -v5510:2 -o C:\ProgramData\Galdetor\QuateRel\flash.hex";
+                this.flashHexPath = @"C:\ProgramData\Galdetor\QuateRel\flash.hex";
             }
    
+            // An output left by an earlier run must not pass for this one's.
+            File.Delete(this.flashHexPath);
             this.ExecuteCommandSync(cmd);
         
-            // Returns true whatever the converter produced. A missing flash.hex only shows up when
-            // FileStream opens it in FormatFileToSend.
-            return true;
+            // Returns true only when the converter produced its output file.
+            return File.Exists(this.flashHexPath);
         }
 
         /// <summary>
@@ -242,8 +250,8 @@ namespace QuateRel
                     return false;
                 }
 
-                // Polls up to 10 times, 200 ms apart, for a first byte of 0x40. If 0x40 never
-                // arrives the transfer still goes on; only a failed read aborts it.
+                // Polls up to 10 times, 200 ms apart, for a first byte of 0x40. A failed read, or
+                // no 0x40 within the polls, aborts the transfer.
                 readCommand[0] = 0x00;
                 for (i = 0; i < 10; i++)
                 {
@@ -259,6 +267,11 @@ namespace QuateRel
                     }
                 }
 
+                if (i >= 10)
+                {
+                    return false;
+                }
+
                 // Command 0x14 follows every packet, just as it follows each erase step in
                 // EraseFlash.
                 if (!this.usbConnection.SendUsbCommand(0x14))
@@ -267,7 +280,7 @@ namespace QuateRel
                 }
                 // Clears the payload so the shorter last packet carries zeros after its length,
                 // not bytes left from the previous packet.
-                Array.Clear(sendCommand, 5, sendCommand.Length - 5);
+                Array.Clear(sendCommand, 6, sendCommand.Length - 6);
 
                 msg.pgBarMB.Value += 1;
             }
@@ -344,6 +357,10 @@ namespace QuateRel
                     msg.pgBarMB.Value += 1;
                 }
             }
+            else
+            {
+                return false;
+            }
             
             msg.pgBarMB.Value = 8;
 
@@ -415,7 +432,8 @@ namespace QuateRel
             }
 
             msg.Close();
-            return true;
+            // Without 0x11 at index 4 within the polls, the card was not erased.
+            return receivedData[4] == 0x11;
         }
 
         /// <summary>
@@ -594,13 +612,24 @@ namespace QuateRel
                             msg.Refresh();
                             Thread.Sleep(500);
                             
-                            if (this.ConvertFileToHEX(e.Argument.ToString()))
+                            // Writing to the root of C: needs administrator rights; a conversion
+                            // that throws fails like one that gives no output.
+                            bool converted;
+                            try
+                            {
+                                converted = this.ConvertFileToHEX(e.Argument.ToString());
+                            }
+                            catch (Exception)
+                            {
+                                converted = false;
+                            }
+
+                            if (converted)
                             {
                                 Thread.Sleep(1000);
 
-                                // This is the output path of the non-"NT 5." branch of
-                                // ConvertFileToHEX.
-                                if (this.SendFirmware(@"C:\ProgramData\Galdetor\QuateRel\flash.hex", msg))
+                                // This is the output path that ConvertFileToHEX used.
+                                if (this.SendFirmware(this.flashHexPath, msg))
                                 {
                                     msg.Close();
                                     
@@ -613,6 +642,12 @@ namespace QuateRel
                                     msg = new MessageQuateRel(MessageButtons.OK, String.Empty, MessageText.SendingFirmwareFail);
                                     msg.Refresh();
                                 }                                
+                            }
+                            else
+                            {
+                                msg.Close();
+                                msg = new MessageQuateRel(MessageButtons.OK, String.Empty, MessageText.SendingFirmwareFail);
+                                msg.Refresh();
                             }
                         }
                         else
