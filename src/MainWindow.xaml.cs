@@ -51,12 +51,12 @@ namespace QuateRel
       TextBlock txtVersion = panel.Children[2] as TextBlock;
       if (myFileVersionInfo.ProductBuildPart > 0)
       {
-        txtVersion.Text = string.Format("v{0}.{1:00} Beta {2:00}",
+        txtVersion.Text = string.Format(Version.MajorRevisionAndBeta,
           myFileVersionInfo.ProductMajorPart, myFileVersionInfo.ProductMinorPart, myFileVersionInfo.ProductBuildPart);
       }
       else
       {
-        txtVersion.Text = string.Format("v{0}.{1:00}.{2:00}",
+        txtVersion.Text = string.Format(Version.MajorAndRevision,
           myFileVersionInfo.ProductMajorPart, myFileVersionInfo.ProductMinorPart, myFileVersionInfo.ProductPrivatePart);
       }
 
@@ -69,7 +69,7 @@ namespace QuateRel
 
       // An empty or missing mode counts as client. The comparison is case-sensitive, so only the
       // exact text "CLIENT" hides the technician screen.
-      if (string.IsNullOrWhiteSpace(Operation.CurrentMode) || Operation.CurrentMode.Equals("CLIENT"))
+      if (string.IsNullOrWhiteSpace(Operation.CurrentMode) || Operation.CurrentMode.Equals(Operation.ClientMode))
       {
         btnTechnician.Visibility = Visibility.Collapsed;
         // Row 6 is btnTechnician's row in leftColumn; this index must follow Grid.Row in the XAML.

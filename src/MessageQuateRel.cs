@@ -54,7 +54,7 @@ namespace QuateRel
             this.Icon = QuateRel.Properties.Resources.GaldetorIcone;
             System.Reflection.Assembly exe = System.Reflection.Assembly.GetExecutingAssembly();
             System.Diagnostics.FileVersionInfo fvi = System.Diagnostics.FileVersionInfo.GetVersionInfo(exe.Location);
-            this.Text = "QuateRel " + String.Format("v{0}.{1:00}.{2:00}", fvi.ProductMajorPart,
+            this.Text = "QuateRel " + String.Format(Version.MajorAndRevision, fvi.ProductMajorPart,
                                                        fvi.ProductMinorPart, fvi.ProductPrivatePart);
 
             for (int i = 0; i < sPanel.Length; i++)

@@ -33,13 +33,13 @@ namespace QuateRel
       TextBlock txtVersion = sp.Children[3] as TextBlock;
       if (fileVersionInfo.ProductBuildPart > 0)
       {
-          txtVersion.Text = String.Format("v{0}.{1:00} Beta {2:00}", fileVersionInfo.ProductMajorPart, fileVersionInfo.ProductMinorPart, fileVersionInfo.ProductBuildPart);
-          this.WindowTitle = "QuateRel " + String.Format("v{0}.{1:00} Beta {2:00}", fileVersionInfo.ProductMajorPart, fileVersionInfo.ProductMinorPart, fileVersionInfo.ProductBuildPart);
+          txtVersion.Text = String.Format(Version.MajorRevisionAndBeta, fileVersionInfo.ProductMajorPart, fileVersionInfo.ProductMinorPart, fileVersionInfo.ProductBuildPart);
+          this.WindowTitle = "QuateRel " + String.Format(Version.MajorRevisionAndBeta, fileVersionInfo.ProductMajorPart, fileVersionInfo.ProductMinorPart, fileVersionInfo.ProductBuildPart);
       }
       else
       {
-          txtVersion.Text = String.Format("v{0}.{1:00}.{2:00}", fileVersionInfo.ProductMajorPart, fileVersionInfo.ProductMinorPart, fileVersionInfo.ProductPrivatePart);
-          this.WindowTitle = "QuateRel " + String.Format("v{0}.{1:00}.{2:00}", fileVersionInfo.ProductMajorPart, fileVersionInfo.ProductMinorPart, fileVersionInfo.ProductPrivatePart);
+          txtVersion.Text = String.Format(Version.MajorAndRevision, fileVersionInfo.ProductMajorPart, fileVersionInfo.ProductMinorPart, fileVersionInfo.ProductPrivatePart);
+          this.WindowTitle = "QuateRel " + String.Format(Version.MajorAndRevision, fileVersionInfo.ProductMajorPart, fileVersionInfo.ProductMinorPart, fileVersionInfo.ProductPrivatePart);
       }
     }
 
