@@ -130,7 +130,7 @@ namespace QuateRel
                 MessageQuateRel msg;
                 // Every call in this control opens the connection with this same pair of arguments
                 // and closes it again before returning.
-                if (usbConnection.OpenConnection(0x9001, 0x451))
+                if (usbConnection.OpenConnection(IsisChipInfo.ProductID, IsisChipInfo.VendorID))
                 {
                     if (UpdateClock())
                     {
@@ -192,7 +192,7 @@ namespace QuateRel
                         btnUpdate.IsEnabled = true;
                         spButtonsLevel.IsEnabled = true;
 
-                        if (usbConnection.OpenConnection(0x9001, 0x451))
+                        if (usbConnection.OpenConnection(IsisChipInfo.ProductID, IsisChipInfo.VendorID))
                         {
                             if (usbConnection.SendUsbCommand(0x014, volumeLevel))
                             {
@@ -499,7 +499,7 @@ namespace QuateRel
                 readMsg[16] = 0x00;
             }
 
-            if (usbConnection.OpenConnection(0x9001, 0x451))
+            if (usbConnection.OpenConnection(IsisChipInfo.ProductID, IsisChipInfo.VendorID))
             {
                 if (usbConnection.WriteUsbEp02Buffer(readMsg))
                 {
@@ -558,7 +558,7 @@ namespace QuateRel
                 readMsg[i + size] = Convert.ToByte(msg[i]);
             }
 
-            if (usbConnection.OpenConnection(0x9001, 0x451))
+            if (usbConnection.OpenConnection(IsisChipInfo.ProductID, IsisChipInfo.VendorID))
             {
                 if (usbConnection.WriteUsbEp02Buffer(readMsg))
                 {

@@ -303,9 +303,9 @@ namespace QuateRel
             //escreve no barramento  de endereco o Channel que foi passado em code 
             switch (usbDevice.UsbRegistryInfo.Vid)
             {
-                case 1105:
+                case IsisChipInfo.VendorID:
                     return WriteUsbEp02Buffer(parametros);
-                case 7358:
+                case DualmaxChipInfo.VendorID:
                     return WriteUsbEp01Buffer(parametros);
                 default:
                     return false;
@@ -327,11 +327,11 @@ namespace QuateRel
                     Thread.Sleep(time);
                     switch (usbDevice.UsbRegistryInfo.Vid)
                     {
-                        case 1105:
+                        case IsisChipInfo.VendorID:
                             if (!ReadUsbEp02Buffer(out buffer, buffer.Length))
                                 return false;
                             break;
-                        case 7358:
+                        case DualmaxChipInfo.VendorID:
                             if (!ReadUsbEp01Buffer(out buffer, buffer.Length))
                                 return false;
                             break;
@@ -341,7 +341,7 @@ namespace QuateRel
                 }
                 switch (usbDevice.UsbRegistryInfo.Vid)
                 {
-                    case 1105:
+                    case IsisChipInfo.VendorID:
                         // Only vendor 1105 gets the RESET_HEADER acknowledgement, and its send
                         // result becomes the return value.
                         return this.SendUsbCommand(RESET_HEADER);
@@ -376,11 +376,11 @@ namespace QuateRel
                 // leitura
                 switch (usbDevice.UsbRegistryInfo.Vid)
                 {
-                    case 1105:
+                    case IsisChipInfo.VendorID:
                         if (!ReadUsbEp02Buffer(out buffer, buffer.Length))
                             return false;
                         break;
-                    case 7358:
+                    case DualmaxChipInfo.VendorID:
                         if (!ReadUsbEp01Buffer(out buffer, buffer.Length))
                             return false;
                         break;
@@ -400,7 +400,7 @@ namespace QuateRel
             // fecha canais
             switch (usbDevice.UsbRegistryInfo.Vid)
             {
-                case 1105:
+                case IsisChipInfo.VendorID:
                     return this.SendUsbCommand(RESET_HEADER);
                 default:
                     return true;
@@ -426,7 +426,7 @@ namespace QuateRel
                 Thread.Sleep(100);
                 switch (usbDevice.UsbRegistryInfo.Vid)
                 {
-                    case 1105:
+                    case IsisChipInfo.VendorID:
                         // Each attempt on vendor 1105 reads three packets and keeps only the last.
                         if (!ReadUsbEp02Buffer(out buffer, buffer.Length))
                         {
@@ -442,7 +442,7 @@ namespace QuateRel
                             return bufferSize;
                         }
                         break;
-                    case 7358:
+                    case DualmaxChipInfo.VendorID:
                         if (!ReadUsbEp01Buffer(out buffer, buffer.Length))
                         {
                             bufferSize[0] = 0;

@@ -426,7 +426,7 @@ namespace QuateRel
                 {
                     e.Cancel = true;
                 }
-                else if (this.usbConnection.OpenConnection(36865, 1105))
+                else if (this.usbConnection.OpenConnection(IsisChipInfo.ProductID, IsisChipInfo.VendorID))
                 {
                     MessageQuateRel pb = new MessageQuateRel(MessageButtons.Nothing, Strings.SendingVoices, MessageText.ProgressBar);
 

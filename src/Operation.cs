@@ -23,10 +23,6 @@ namespace QuateRel
         public static string ExecutableFolder = Path.GetDirectoryName(Application.ExecutablePath);
     }
     
-    /// <summary>
-    /// The connection code in Shocks and Technician opens the device with these same two values
-    /// written as literals, product ID first.
-    /// </summary>
     public class IsisChipInfo
     {
         public const int VendorID = 0x451;

@@ -631,7 +631,7 @@ namespace QuateRel
         /// </summary>
         private void DoWork_Communication()
         {
-            if (usbConnection.OpenConnection(0x9001, 0x451))
+            if (usbConnection.OpenConnection(IsisChipInfo.ProductID, IsisChipInfo.VendorID))
             {
                 MessageQuateRel msg = new MessageQuateRel(MessageButtons.Nothing, string.Empty, MessageText.ProgressBar);
                 // Resizes the progress dialog label to fit the download text.

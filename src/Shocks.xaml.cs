@@ -81,9 +81,7 @@ namespace QuateRel
             readCommand[0] = (byte)'U';
             readCommand[4] = 0x18;
 
-            // 0x9001 and 0x451 are the ProductID and VendorID declared in IsisChipInfo, passed in
-            // that order.
-            if (this.usbConnection.OpenConnection(0x9001, 0x451))
+            if (this.usbConnection.OpenConnection(IsisChipInfo.ProductID, IsisChipInfo.VendorID))
             {
                 if (!this.usbConnection.WriteUsbEp02Buffer(readCommand))
                 {
@@ -180,7 +178,7 @@ namespace QuateRel
             sendCommand[11] = shock[1];
 
             //Conectando e enviando
-            if (this.usbConnection.OpenConnection(0x9001, 0x451))
+            if (this.usbConnection.OpenConnection(IsisChipInfo.ProductID, IsisChipInfo.VendorID))
             {
                 if (!this.usbConnection.WriteUsbEp02Buffer(sendCommand))
                 {

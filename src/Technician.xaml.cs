@@ -529,7 +529,7 @@ namespace QuateRel
             if (message.Result == DialogResult.Yes)
             {
                 // Waits one second after opening before the first memory card command.
-                if (this.usbConnection.OpenConnection(0x9001, 0x451))
+                if (this.usbConnection.OpenConnection(IsisChipInfo.ProductID, IsisChipInfo.VendorID))
                 {
                     System.Threading.Thread.Sleep(1000);
                     if (this.EraseMemoryCard())
@@ -585,7 +585,7 @@ namespace QuateRel
             // Steps run in this order: open, send bootloader, close, wait, reopen, erase flash,
             // convert the .out file, send firmware. A failure at any step skips the rest and shows
             // its own message.
-            if (this.usbConnection.OpenConnection(0x9001, 0x451))
+            if (this.usbConnection.OpenConnection(IsisChipInfo.ProductID, IsisChipInfo.VendorID))
             {
                 MessageQuateRel msg = new MessageQuateRel(MessageButtons.Nothing, String.Empty, MessageText.ProgressBar);
                 msg.label.Location = new System.Drawing.Point(25, 65);
@@ -602,7 +602,7 @@ namespace QuateRel
                     this.usbConnection.CloseConnection();
 
                     Thread.Sleep(500); // Necessário para conseguir destrancar o dispositivo
-                    if (this.usbConnection.OpenConnection(0x9001, 0x451))
+                    if (this.usbConnection.OpenConnection(IsisChipInfo.ProductID, IsisChipInfo.VendorID))
                     {
                         msg.label.Text = Strings.ErasingMemory;
                         msg.Refresh();
