@@ -194,7 +194,7 @@ namespace QuateRel
 
                         if (usbConnection.OpenConnection(IsisChipInfo.ProductID, IsisChipInfo.VendorID))
                         {
-                            if (usbConnection.SendUsbCommand(0x014, volumeLevel))
+                            if (usbConnection.SendUsbCommand(Communication.SET_VOLUME, volumeLevel))
                             {
                                 msg = new MessageQuateRel(MessageButtons.OK, string.Empty, MessageText.UpdatingVoicesVolumeSuccess);
                                 msg.Refresh();
@@ -417,8 +417,8 @@ namespace QuateRel
             byte[] readMsg = new byte[17];
 
             Array.Clear(readMsg, 0, readMsg.Length);
-            readMsg[0] = 0x55;
-            readMsg[4] = 0x0F;
+            readMsg[0] = Communication.HEADER;
+            readMsg[4] = Communication.UPDATE_DATE_HOUR;
             readMsg[6] = Convert.ToByte(DateTime.Now.Day);
             readMsg[8] = Convert.ToByte(DateTime.Now.Month);
             readMsg[10] = Convert.ToByte(DateTime.Now.Year - 2000);
@@ -463,8 +463,8 @@ namespace QuateRel
             // which become bytes 7 and 30.
             String[] hourText = txbHours.Text.Split(':');
 
-            readMsg[0] = 0x55;
-            readMsg[4] = 0x1A;
+            readMsg[0] = Communication.HEADER;
+            readMsg[4] = Communication.UPDATE_AUTOTEST_INFO;
             readMsg[6] = 0x00;
 
             readMsg[8] = Convert.ToByte(_autoTestType);
@@ -549,8 +549,8 @@ namespace QuateRel
 
             byte[] readMsg = new byte[len];
 
-            readMsg[0] = 0x55;
-            readMsg[4] = 0x1B;
+            readMsg[0] = Communication.HEADER;
+            readMsg[4] = Communication.UPDATE_OPEN_MESSAGE;
             readMsg[6] = Convert.ToByte(len);
 
             for (int i = 0; i < count; i++)

@@ -294,7 +294,7 @@ namespace QuateRel
             byte[] parametros = new byte[8];
             Array.Clear(parametros, 0, parametros.Length);
 
-            parametros[0] = 0x55;
+            parametros[0] = HEADER;
             parametros[4] = Cod1USB;
             parametros[5] = Cod2USB;
             parametros[6] = value1;
@@ -321,7 +321,7 @@ namespace QuateRel
                 // The new array starts zeroed, so at least one read always happens, and a
                 // bufferSize of zero throws here and returns false. After ten reads without 0x55
                 // the method still continues and can return true, so callers must check buffer[0].
-                for (int tentativas = 0; tentativas < 10 && buffer[0] != 0x55; tentativas++)
+                for (int tentativas = 0; tentativas < 10 && buffer[0] != HEADER; tentativas++)
                 {
                     // Waits time ms before every read, including the first.
                     Thread.Sleep(time);
@@ -368,7 +368,7 @@ namespace QuateRel
             
 
             // tenta 'tentativas' vezes funcionar
-            for (tentativas = 0; tentativas < tries && (buffer[0] != 0x55 || buffer[4] != expectedValue); tentativas++)
+            for (tentativas = 0; tentativas < tries && (buffer[0] != HEADER || buffer[4] != expectedValue); tentativas++)
             {
                 // zerando
                 Array.Clear(buffer, 0, buffer.Length);
@@ -393,7 +393,7 @@ namespace QuateRel
             // is checked again here instead of failing outright.
             if(tentativas == tries)
             {
-                if (buffer[0] != 0x55 || buffer[4] != expectedValue)
+                if (buffer[0] != HEADER || buffer[4] != expectedValue)
                     return false;
             }
 
@@ -420,7 +420,7 @@ namespace QuateRel
 
             // && binds tighter than ||. Reading continues while byte 6 matches neither expected
             // value, or while the header is missing and byte 4 is also not 0x0B.
-            for (tentativas = 0; tentativas < tries && (buffer[0] != 0x55 && buffer[4] != 0x0B || (buffer[6] != expectedValue && buffer[6] != expectedValue2)); tentativas++)
+            for (tentativas = 0; tentativas < tries && (buffer[0] != HEADER && buffer[4] != 0x0B || (buffer[6] != expectedValue && buffer[6] != expectedValue2)); tentativas++)
             {
                 Array.Clear(buffer, 0, buffer.Length);
                 Thread.Sleep(100);
@@ -459,7 +459,7 @@ namespace QuateRel
 
             if (tentativas == tries)
             {
-                if (buffer[0] != 0x55 || (buffer[6] != expectedValue && buffer[6] != expectedValue2))
+                if (buffer[0] != HEADER || (buffer[6] != expectedValue && buffer[6] != expectedValue2))
                 {
                     bufferSize[0] = 0;
                     return bufferSize;

@@ -127,7 +127,7 @@ namespace QuateRel
 
             // Codes above 10 are sent as 0x0A, so both CardioMax modes send 10 here and differ
             // only in the voice folder used.
-            if (!this.usbConnection.SendUsbCommand(0x13, this.languageSelected.Code > 10 ? (byte)0x0A : this.languageSelected.Code))
+            if (!this.usbConnection.SendUsbCommand(Communication.SET_LANGUAGE, this.languageSelected.Code > 10 ? (byte)0x0A : this.languageSelected.Code))
             {
                 return false;
             }
@@ -147,8 +147,8 @@ namespace QuateRel
             Array.Clear(buffTopic, 0, buffTopic.Length);
             // Frame layout: 0x55 at byte 0 and the command at byte 4, with bytes 1 to 3 left zero.
             // The length table uses command 0x0E and the audio packets use 0x0D.
-            buffTopic[0x00] = 0x55;
-            buffTopic[0x04] = 0x0E;
+            buffTopic[0x00] = Communication.HEADER;
+            buffTopic[0x04] = Communication.NUM_SAMPLES;
 
             i = 0;
             foreach (var wavFile in voicesList)
@@ -187,17 +187,17 @@ namespace QuateRel
                 // bytes in all.
                 buffTopic = new byte[0x800 + 6];
                 Array.Clear(buffTopic, 0, buffTopic.Length);
-                buffTopic[0x00] = 0x55;
-                buffTopic[0x04] = 0x0D;
+                buffTopic[0x00] = Communication.HEADER;
+                buffTopic[0x04] = Communication.WRITE_AUDIO_SD;
                 // The first file is flagged 0x66 and every later one 0x65. The paths differ only
                 // by index, so this comparison matches only the first file.
                 if (wavFile.Equals(voicesList.First()))
                 {
-                    buffTopic[0x05] = 0x66;
+                    buffTopic[0x05] = Communication.FIRST_VOICE_DATA;
                 }
                 else
                 {
-                    buffTopic[0x05] = 0x65;
+                    buffTopic[0x05] = Communication.NEW_VOICE_DATA;
                 }
 
                 while (queueSoundCut.Any())

@@ -355,9 +355,9 @@ namespace QuateRel
 
                 // temp starts zeroed, so the loop runs at least once. It repeats until temp[0] is
                 // 0x55, for up to five tries, and keeps going while temp[7] is 0, for up to ten.
-                for (waitNirq = 0; (waitNirq < 5 && temp[0] != 0x55) || (temp[7] == 0 && waitNirq < 10); waitNirq++)
+                for (waitNirq = 0; (waitNirq < 5 && temp[0] != Communication.HEADER) || (temp[7] == 0 && waitNirq < 10); waitNirq++)
                 {
-                    if (usbConnection.SendUsbCommand(0x15, 0x69) == false)
+                    if (usbConnection.SendUsbCommand(Communication.REQUEST_RECORDINGS, Communication.AUDIO_HEADER) == false)
                     {
                         return false;
                     }
@@ -370,7 +370,7 @@ namespace QuateRel
                 }
 
                 // A last reply without the 0x55 header is read as no reply from the device.
-                if (temp[0] != 0x55)
+                if (temp[0] != Communication.HEADER)
                 {
                     recordingsCount = 0;
                     return false;
@@ -533,11 +533,11 @@ namespace QuateRel
 
                         // Blocks are pulled until this record's bytes are queued or a reply begins
                         // with 0x57.
-                        while (temp[0] != 0x57)
+                        while (temp[0] != Communication.NO_DATA)
                         {
                             // Requests the block numbered by reqStEdhi:reqStEdlo; the first block
                             // is 1.
-                            if (usbConnection.SendUsbCommand(0x15, 0x68, (byte)reqStEdlo, (byte)reqStEdhi) == false)
+                            if (usbConnection.SendUsbCommand(Communication.REQUEST_RECORDINGS, Communication.AUDIO_MICROFONE, reqStEdlo, reqStEdhi) == false)
                             { bWrite.Close(); return false; }
 
                             Array.Clear(temp, 0, temp.Length);
@@ -558,7 +558,7 @@ namespace QuateRel
                             // A block counts only when its first byte is 0x56 and its number is
                             // echoed at bytes 4-5 and 1542-1543. Otherwise the same number is
                             // asked for again.
-                            if (temp[0] == 0x56 && temp[4] == reqStEdhi && temp[5] == reqStEdlo && temp[1542] == reqStEdhi && temp[1543] == reqStEdlo)
+                            if (temp[0] == Communication.RECORDINGS && temp[4] == reqStEdhi && temp[5] == reqStEdlo && temp[1542] == reqStEdhi && temp[1543] == reqStEdlo)
                             {
                                 // 1536 payload bytes per accepted block.
                                 for (int i = 6; i < 1542; i++)

@@ -78,8 +78,8 @@ namespace QuateRel
             ComboBoxTrd.SelectedIndex = 2;
 
             // Read request: 'U' at index 0, command 0x18 at index 4, all other bytes zero.
-            readCommand[0] = (byte)'U';
-            readCommand[4] = 0x18;
+            readCommand[0] = Communication.HEADER;
+            readCommand[4] = Communication.REQUEST_SHOCK;
 
             if (this.usbConnection.OpenConnection(IsisChipInfo.ProductID, IsisChipInfo.VendorID))
             {
@@ -89,7 +89,7 @@ namespace QuateRel
                     return false;
                 }
 
-                byte[] responseCommand = this.usbConnection.ProccessAnswerIon(0xAA, 0xCC, 10);
+                byte[] responseCommand = this.usbConnection.ProccessAnswerIon(Communication.VALUE_SHOCK_360, Communication.VALUE_SHOCK_200, 10);
                     
                 // A zero first byte in the answer is taken as no valid answer.
                 if (responseCommand[0] == 0)
@@ -99,7 +99,7 @@ namespace QuateRel
                 }
 
                 //Adicionando ou removendo 250, 300 e 360 J de acordo com a capacidade da placa
-                if (responseCommand[6] == 0xAA)
+                if (responseCommand[6] == Communication.VALUE_SHOCK_360)
                 {
                     // Byte 6 of the answer sets the range. 0xAA adds 250J, 300J and 360J, 0xCC
                     // removes them, and any other value leaves the list unchanged. The check for
@@ -114,7 +114,7 @@ namespace QuateRel
                         this.shockScale.Add("360J");
                     }
                 }
-                else if (responseCommand[6] == 0xCC)
+                else if (responseCommand[6] == Communication.VALUE_SHOCK_200)
                 {
                     List<string> list = this.shockScale.ToList<string>();
 
@@ -160,8 +160,8 @@ namespace QuateRel
             // 16-bit values at 6-7, 8-9 and 10-11. BitConverter follows machine byte order, which
             // is little-endian on x86 Windows. That matches the layout read in SendRequisition, so
             // 200J goes out as C8 00.
-            sendCommand[0] = (byte)'U';
-            sendCommand[4] = 0x19;
+            sendCommand[0] = Communication.HEADER;
+            sendCommand[4] = Communication.SEND_SHOCK;
 
             // Each box needs a selected item or SelectedItem.ToString() throws; SendRequisition
             // sets one. The largest entry, 360, fits in a short.

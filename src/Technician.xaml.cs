@@ -225,9 +225,9 @@ namespace QuateRel
             byte[] readCommand = new byte[2048];
             Array.Clear(sendCommand, 0, sendCommand.Length);
 
-            sendCommand[0] = (byte)'U';
-            sendCommand[4] = 0x11;
-            sendCommand[5] = 0x16;
+            sendCommand[0] = Communication.HEADER;
+            sendCommand[4] = Communication.WRITE_FLASH;
+            sendCommand[5] = Communication.RESET_PTR_FLASH;
 
             msg.pgBarMB.Maximum = Convert.ToInt32(Math.Ceiling(formattedFile.Count / 1792.0));
             msg.label.Text = Strings.SendingFirmware;
@@ -261,7 +261,7 @@ namespace QuateRel
                         return false;
                     }
 
-                    if (readCommand[0] == 0x40)
+                    if (readCommand[0] == Communication.FLASH_READY)
                     {
                         break;
                     }
@@ -274,7 +274,7 @@ namespace QuateRel
 
                 // Command 0x14 follows every packet, just as it follows each erase step in
                 // EraseFlash.
-                if (!this.usbConnection.SendUsbCommand(0x14))
+                if (!this.usbConnection.SendUsbCommand(Communication.RESET_ENDPT_IN))
                 {
                     return false;
                 }
@@ -287,7 +287,7 @@ namespace QuateRel
 
             // The closing frame reuses the header of the last packet with 0x17 at index 5 and a
             // payload that is already zero.
-            sendCommand[5] = 0x17;
+            sendCommand[5] = Communication.END_OF_WRITE;
             if (!this.usbConnection.WriteUsbEp02Buffer(sendCommand))
             {
                 return false;
@@ -315,14 +315,14 @@ namespace QuateRel
             msg.Refresh();
 
             // Desbloqueia comando
-            if (this.usbConnection.SendUsbCommand(0x14))
+            if (this.usbConnection.SendUsbCommand(Communication.RESET_ENDPT_IN))
             {
                 // Eight erase steps, each sending command 0x12 with the step index 0-7 as its
                 // argument. The progress bar counts one per step.
                 msg.pgBarMB.Maximum = 8;
                 for (int pos = 0; pos < 8; pos++)
                 {
-                    if (!this.usbConnection.SendUsbCommand(0x12, Convert.ToByte(pos)))
+                    if (!this.usbConnection.SendUsbCommand(Communication.ERASE_FLASH, Convert.ToByte(pos)))
                     {
                         return false;
                     }
@@ -337,7 +337,7 @@ namespace QuateRel
                         {
                             return false;
                         }
-                        if (dummy[0] == 0x08 || dummy[0] == 0x04 || dummy[0] == 0x0C)
+                        if (dummy[0] == Communication.ERASED_FLASH || dummy[0] == Communication.ERASED_SECTOR || dummy[0] == 0x0C)
                         {
                             Debug.WriteLine("Apagou a memória flash na tentativa: {0}", pos);
                             break;
@@ -350,7 +350,7 @@ namespace QuateRel
                         return false;
                     }
 
-                    if (!this.usbConnection.SendUsbCommand(0x14))
+                    if (!this.usbConnection.SendUsbCommand(Communication.RESET_ENDPT_IN))
                     {
                         return false;
                     }
@@ -392,16 +392,16 @@ namespace QuateRel
             byte[] receivedData = new byte[2048];
 
             // Envia comando de desligar o cartao de memoria
-            if (!this.usbConnection.SendUsbCommand(0x10, 0x03))
+            if (!this.usbConnection.SendUsbCommand(Communication.ERASE_SD_CARD, 0x03))
             {
                 msg.Close();
                 return false;
             }
 
             //Foi aumentado o número de iterações para a maior parte da barra ser relativa ao tempo que o aparelho demora para formatar o SD verdadeiro
-            for (int i = 0; (receivedData[4] != 0x11) && i < 1584; i++)
+            for (int i = 0; (receivedData[4] != Communication.SD_CARD_ERASED) && i < 1584; i++)
             {
-                if (!this.usbConnection.SendUsbCommand(0x10))
+                if (!this.usbConnection.SendUsbCommand(Communication.ERASE_SD_CARD))
                 {
                     msg.Close();
                     return false;
@@ -414,7 +414,7 @@ namespace QuateRel
                     return false;
                 }
 
-                if (receivedData[0] != 'U')
+                if (receivedData[0] != Communication.HEADER)
                 {
                     msg.Close();
                     return false;
@@ -433,7 +433,7 @@ namespace QuateRel
 
             msg.Close();
             // Without 0x11 at index 4 within the polls, the card was not erased.
-            return receivedData[4] == 0x11;
+            return receivedData[4] == Communication.SD_CARD_ERASED;
         }
 
         /// <summary>
