@@ -62,19 +62,19 @@ namespace QuateRel
         /// </summary>
         private IDictionary<string, byte> IsisLanguageDictionary = new Dictionary<string, byte>
         {
-            { "Portuguese", 1 },
-            { "English", 2 },
-            { "Arabic", 2 },
-            { "Spanish", 3 },
-            { "Turkish", 4 },
-            { "Russian", 5 },
-            { "Tatar", 6 }
+            { "Portuguese", Portuguese },
+            { "English", English },
+            { "Arabic", Arabic },
+            { "Spanish", Spanish },
+            { "Turkish", Turkish },
+            { "Russian", Russian },
+            { "Tatar", Tatar }
         };
 
         private IDictionary<string, byte> CardiomaxLanguageDictionary = new Dictionary<string, byte>
         {
-            { "CardioMax", 10 },
-            { "CardioMax_RCP", 11 }
+            { "CardioMax", CardioMax },
+            { "CardioMax_RCP", CardioMax_RCP }
         };
 
         private ChosenLanguage languageSelected = new ChosenLanguage();
@@ -125,9 +125,9 @@ namespace QuateRel
             msgPb.pgBarMB.Maximum = fileCount;
             msgPb.Refresh();
 
-            // Codes above 10 are sent as 0x0A, so both CardioMax modes send 10 here and differ
-            // only in the voice folder used.
-            if (!this.usbConnection.SendUsbCommand(Communication.SET_LANGUAGE, this.languageSelected.Code > 10 ? (byte)0x0A : this.languageSelected.Code))
+            // Codes above CardioMax are sent as CardioMax, so both CardioMax modes send 10 here and
+            // differ only in the voice folder used.
+            if (!this.usbConnection.SendUsbCommand(Communication.SET_LANGUAGE, this.languageSelected.Code > CardioMax ? CardioMax : this.languageSelected.Code))
             {
                 return false;
             }
