@@ -136,7 +136,7 @@ namespace QuateRel
         public void Open()
         {
             System.Windows.Forms.OpenFileDialog openFile = new System.Windows.Forms.OpenFileDialog();
-            openFile.DefaultExt = ".wav";
+            openFile.DefaultExt = FileExtensions.Wav;
             openFile.Filter = QuateRel.Resources.Strings.WavFileFilter;
             openFile.Multiselect = true;
 
@@ -762,7 +762,7 @@ namespace QuateRel
 
             player.Stop();
 
-            tbFileName.Text = string.Format(@"{0}{1}", recordingsList[listView.SelectedIndex].Name, ".wav");
+            tbFileName.Text = string.Format(@"{0}{1}", recordingsList[listView.SelectedIndex].Name, FileExtensions.Wav);
             player.Open(new Uri(string.Format(@"{0}\{1}", recordingsFolder, tbFileName.Text), UriKind.Absolute));
 
             Play();

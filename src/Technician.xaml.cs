@@ -494,14 +494,14 @@ namespace QuateRel
             if (((Button)sender).Name.Equals(this.btnUpdate.Name))
             {
                 var fileDialog = new Microsoft.Win32.OpenFileDialog();
-                fileDialog.DefaultExt = ".out";
+                fileDialog.DefaultExt = FileExtensions.Out;
                 fileDialog.Filter = "(*.out)|*.out";
 
                 var result = fileDialog.ShowDialog();
 
                 if (result == true)
                 {
-                    if (fileDialog.FileName.Contains(".out") && !this.bwUpdateDevice.IsBusy)
+                    if (fileDialog.FileName.Contains(FileExtensions.Out) && !this.bwUpdateDevice.IsBusy)
                     {
                         // The chosen path becomes e.Argument, which Update_DoWork passes to
                         // ConvertFileToHEX.
