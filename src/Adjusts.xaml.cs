@@ -414,16 +414,16 @@ namespace QuateRel
         /// </summary>
         public Boolean UpdateClock()
         {
-            byte[] readMsg = new byte[17];
+            byte[] sendCommand = new byte[17];
 
-            Array.Clear(readMsg, 0, readMsg.Length);
-            readMsg[0] = Communication.HEADER;
-            readMsg[4] = Communication.UPDATE_DATE_HOUR;
-            readMsg[6] = Convert.ToByte(DateTime.Now.Day);
-            readMsg[8] = Convert.ToByte(DateTime.Now.Month);
-            readMsg[10] = Convert.ToByte(DateTime.Now.Year - 2000);
-            readMsg[12] = Convert.ToByte(DateTime.Now.Hour);
-            readMsg[14] = Convert.ToByte(DateTime.Now.Minute);
+            Array.Clear(sendCommand, 0, sendCommand.Length);
+            sendCommand[0] = Communication.HEADER;
+            sendCommand[4] = Communication.UPDATE_DATE_HOUR;
+            sendCommand[6] = Convert.ToByte(DateTime.Now.Day);
+            sendCommand[8] = Convert.ToByte(DateTime.Now.Month);
+            sendCommand[10] = Convert.ToByte(DateTime.Now.Year - 2000);
+            sendCommand[12] = Convert.ToByte(DateTime.Now.Hour);
+            sendCommand[14] = Convert.ToByte(DateTime.Now.Minute);
 
             // DayOfWeek.ToString() always yields the English name whatever the culture, so this
             // lookup gives Sunday = 0 through Saturday = 6.
@@ -431,11 +431,11 @@ namespace QuateRel
             {
                 if (item.Value == DateTime.Now.DayOfWeek.ToString())
                 {
-                    readMsg[16] = Convert.ToByte(item.Key);
+                    sendCommand[16] = Convert.ToByte(item.Key);
                 }
             }
 
-            if (!usbConnection.WriteUsbEp02Buffer(readMsg))
+            if (!usbConnection.WriteUsbEp02Buffer(sendCommand))
             {
                 return false;
             }
@@ -455,53 +455,53 @@ namespace QuateRel
         /// </summary>
         public void UpdateAutoTestInfo()
         {
-            byte[] readMsg = new byte[17];
+            byte[] sendCommand = new byte[17];
 
-            Array.Clear(readMsg, 0, readMsg.Length);
+            Array.Clear(sendCommand, 0, sendCommand.Length);
 
             // Parsing relies on ValidateHour having passed; "07:30" splits into "07" and "30",
             // which become bytes 7 and 30.
             String[] hourText = txbHours.Text.Split(':');
 
-            readMsg[0] = Communication.HEADER;
-            readMsg[4] = Communication.UPDATE_AUTOTEST_INFO;
-            readMsg[6] = 0x00;
+            sendCommand[0] = Communication.HEADER;
+            sendCommand[4] = Communication.UPDATE_AUTOTEST_INFO;
+            sendCommand[6] = 0x00;
 
-            readMsg[8] = Convert.ToByte(_autoTestType);
+            sendCommand[8] = Convert.ToByte(_autoTestType);
 
-            readMsg[10] = Convert.ToByte(hourText[0]);
-            readMsg[12] = Convert.ToByte(hourText[1]);
+            sendCommand[10] = Convert.ToByte(hourText[0]);
+            sendCommand[12] = Convert.ToByte(hourText[1]);
             Console.Write("hourText[0]");
             Console.Write(hourText[0]);
             Console.Write(hourText[1]);
             if (_autoTestType.Equals(AutoTestType.Diary))
             {
-                readMsg[14] = 0x00;
-                readMsg[16] = 0x00;
+                sendCommand[14] = 0x00;
+                sendCommand[16] = 0x00;
             }
             else if (_autoTestType.Equals(AutoTestType.Weekly))
             {
-                readMsg[14] = 0x00;
+                sendCommand[14] = 0x00;
                 // AbbreviatedDayNames starts at Sunday in every culture, so the index matches the
                 // Sunday = 0 encoding of the clock frame; with no day picked the byte stays 0.
                 for (int i = 0; i < _abbreviatedDays.Length; i++)
                 {
                     if (_abbreviatedDays[i].Equals(_dayOfWeekAutoTest))
                     {
-                        readMsg[16] = Convert.ToByte(i);
+                        sendCommand[16] = Convert.ToByte(i);
                     }
                 }
             }
             else if (_autoTestType.Equals(AutoTestType.Monthly))
             {
                 // With no day clicked _dayOfMonthAutoTest is still 0 and is sent as 0.
-                readMsg[14] = Convert.ToByte(_dayOfMonthAutoTest);
-                readMsg[16] = 0x00;
+                sendCommand[14] = Convert.ToByte(_dayOfMonthAutoTest);
+                sendCommand[16] = 0x00;
             }
 
             if (usbConnection.OpenConnection(IsisChipInfo.ProductID, IsisChipInfo.VendorID))
             {
-                if (usbConnection.WriteUsbEp02Buffer(readMsg))
+                if (usbConnection.WriteUsbEp02Buffer(sendCommand))
                 {
                     MessageQuateRel msg = new MessageQuateRel(MessageButtons.OK, string.Empty, MessageText.DataSentSuccessfully);
                     msg.Refresh();
@@ -547,20 +547,20 @@ namespace QuateRel
             int len = count + size;
 
 
-            byte[] readMsg = new byte[len];
+            byte[] sendCommand = new byte[len];
 
-            readMsg[0] = Communication.HEADER;
-            readMsg[4] = Communication.UPDATE_OPEN_MESSAGE;
-            readMsg[6] = Convert.ToByte(len);
+            sendCommand[0] = Communication.HEADER;
+            sendCommand[4] = Communication.UPDATE_OPEN_MESSAGE;
+            sendCommand[6] = Convert.ToByte(len);
 
             for (int i = 0; i < count; i++)
             {
-                readMsg[i + size] = Convert.ToByte(msg[i]);
+                sendCommand[i + size] = Convert.ToByte(msg[i]);
             }
 
             if (usbConnection.OpenConnection(IsisChipInfo.ProductID, IsisChipInfo.VendorID))
             {
-                if (usbConnection.WriteUsbEp02Buffer(readMsg))
+                if (usbConnection.WriteUsbEp02Buffer(sendCommand))
                 {
                     MessageQuateRel msgQuateRel = new MessageQuateRel(MessageButtons.OK, string.Empty, MessageText.DataSentSuccessfully);
                     msgQuateRel.Refresh();

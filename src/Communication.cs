@@ -415,7 +415,7 @@ namespace QuateRel
         public byte[] ProccessAnswerIon(byte expectedValue, byte expectedValue2, int tries)
         {
             byte[] buffer = new byte[2048];
-            byte[] bufferSize = new byte[2];
+            byte[] noAnswer = new byte[2];
             int tentativas = 0;
 
             // && binds tighter than ||. Reading continues while byte 6 matches neither expected
@@ -430,29 +430,29 @@ namespace QuateRel
                         // Each attempt on vendor 1105 reads three packets and keeps only the last.
                         if (!ReadUsbEp02Buffer(out buffer, buffer.Length))
                         {
-                            return bufferSize;
+                            return noAnswer;
                         }
                         if (!ReadUsbEp02Buffer(out buffer, buffer.Length))
                         {
-                            return bufferSize;
+                            return noAnswer;
                         }
                         if (!ReadUsbEp02Buffer(out buffer, buffer.Length))
                         {
-                            bufferSize[0] = 0;
-                            return bufferSize;
+                            noAnswer[0] = 0;
+                            return noAnswer;
                         }
                         break;
                     case DualmaxChipInfo.VendorID:
                         if (!ReadUsbEp01Buffer(out buffer, buffer.Length))
                         {
-                            bufferSize[0] = 0;
-                            return bufferSize;
+                            noAnswer[0] = 0;
+                            return noAnswer;
                         }
                         break;
                     default:
                         {
-                            bufferSize[0] = 0;
-                            return bufferSize;
+                            noAnswer[0] = 0;
+                            return noAnswer;
                         }
                 }
             }
@@ -461,8 +461,8 @@ namespace QuateRel
             {
                 if (buffer[0] != HEADER || (buffer[6] != expectedValue && buffer[6] != expectedValue2))
                 {
-                    bufferSize[0] = 0;
-                    return bufferSize;
+                    noAnswer[0] = 0;
+                    return noAnswer;
                 }
             }
 

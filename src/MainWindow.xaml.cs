@@ -30,7 +30,7 @@ namespace QuateRel
     private Screen viewedScreen;
     private Adjusts settingsScreen = new Adjusts(Visibility.Collapsed);
     private Languages languagesScreen = new Languages(Visibility.Collapsed);
-    private Recordings recordginsScreen = new Recordings(Visibility.Collapsed);
+    private Recordings recordingsScreen = new Recordings(Visibility.Collapsed);
     private Events deaEventsScreen = new Events(Visibility.Collapsed, true, Device);
     private Events ordinaryEventsScreen = new Events(Visibility.Collapsed, false, Device);
     private Shocks shocksScreen = new Shocks(Visibility.Collapsed);
@@ -62,7 +62,7 @@ namespace QuateRel
 
       centralContent.Children.Add(settingsScreen);
       centralContent.Children.Add(languagesScreen);
-      centralContent.Children.Add(recordginsScreen);
+      centralContent.Children.Add(recordingsScreen);
       centralContent.Children.Add(deaEventsScreen);
       centralContent.Children.Add(ordinaryEventsScreen);
       centralContent.Children.Add(shocksScreen);
@@ -166,7 +166,7 @@ namespace QuateRel
           pageTitle.Text = string.Format(PageTitleFormat, Strings.Languages.ToUpper(), selectedDeviceName);
           break;
         case Screen.Recordings:
-          recordginsScreen.Visibility = Visibility.Visible;
+          recordingsScreen.Visibility = Visibility.Visible;
           btnRecordings.Background = Brushes.Red;
           pageTitle.Text = string.Format(PageTitleFormat, Strings.Recordings.ToUpper(), selectedDeviceName);
           break;
@@ -260,7 +260,7 @@ namespace QuateRel
         switch (viewedScreen)
         {
           case Screen.Recordings:
-            recordginsScreen.Download();
+            recordingsScreen.Download();
             break;
           case Screen.DeaEvents:
             deaEventsScreen.Download();
@@ -284,7 +284,7 @@ namespace QuateRel
             load.Visibility = Visibility.Hidden;
             break;
           case Screen.Recordings:
-            recordginsScreen.Open();
+            recordingsScreen.Open();
             break;
         }
       }

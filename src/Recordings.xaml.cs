@@ -351,11 +351,11 @@ namespace QuateRel
 
                 msg.pgBarMB.Value = 0;
                 msg.Refresh();
-                int waitNirq = 0;
+                int tries = 0;
 
                 // temp starts zeroed, so the loop runs at least once. It repeats until temp[0] is
                 // 0x55, for up to five tries, and keeps going while temp[7] is 0, for up to ten.
-                for (waitNirq = 0; (waitNirq < 5 && temp[0] != Communication.HEADER) || (temp[7] == 0 && waitNirq < 10); waitNirq++)
+                for (tries = 0; (tries < 5 && temp[0] != Communication.HEADER) || (temp[7] == 0 && tries < 10); tries++)
                 {
                     if (usbConnection.SendUsbCommand(Communication.REQUEST_RECORDINGS, Communication.AUDIO_HEADER) == false)
                     {
@@ -386,7 +386,7 @@ namespace QuateRel
                 {
                     // Keys must be unique, so Add throws ArgumentException if two records share
                     // the same second.
-                    Dictionary<string, uint> winD = new Dictionary<string, uint>(recordingsCount);
+                    Dictionary<string, uint> recordLengths = new Dictionary<string, uint>(recordingsCount);
 
                     int errorTry = 1;
 
@@ -422,12 +422,12 @@ namespace QuateRel
 
                             // Key is ddMMyyyyHHmmss, 14 digits; it becomes the file name and is
                             // parsed back for the creation time.
-                            winD.Add(string.Format(@"{0}{1}", dtTime.ToString("ddMMyyyy"), dtTime.ToString("HHmmss")), length);
+                            recordLengths.Add(string.Format(@"{0}{1}", dtTime.ToString("ddMMyyyy"), dtTime.ToString("HHmmss")), length);
                         }
                     }
 
-                    byte reqStEdlo = 1;
-                    byte reqStEdhi = 0;
+                    byte blockNumberLow = 1;
+                    byte blockNumberHigh = 0;
 
                     Queue<byte> auxBufferQueue = new Queue<byte>();
 
@@ -444,22 +444,22 @@ namespace QuateRel
                     }));
 
 
-                    foreach (string key in winD.Keys)
+                    foreach (string key in recordLengths.Keys)
                     {
                         // Sample count: two bytes per sample.
-                        uint length = winD[key] / 2;
+                        uint length = recordLengths[key] / 2;
 
-                        ushort numChannels = 2;
+                        ushort blockAlign = 2;
 
-                        uint byteRate = (uint)(16000 * numChannels);
+                        uint byteRate = (uint)(16000 * blockAlign);
 
                         // Holds the data byte count for the header's data-size field: 32000 bytes
-                        // gives length 16000 and blockAlign 32000.
-                        uint blockAlign = (uint)(length * numChannels);
+                        // gives length 16000 and dataSize 32000.
+                        uint dataSize = (uint)(length * blockAlign);
 
                         // 36 header bytes after the size field plus data, e.g. 32036 for 32000
                         // data bytes.
-                        uint chunkSize = 36 + blockAlign;
+                        uint chunkSize = 36 + dataSize;
 
                         // 44-byte header; multi-byte fields are little-endian.
                         byte[] header = new byte[44];
@@ -506,8 +506,8 @@ namespace QuateRel
                         header[30] = (byte)((byteRate >> 16) & 0xFF);
                         header[31] = (byte)((byteRate >> 24) & 0xFF);
                         //blockAlign
-                        header[32] = (byte)(numChannels & 0xFF);
-                        header[33] = (byte)((numChannels >> 8) & 0xFF);
+                        header[32] = (byte)(blockAlign & 0xFF);
+                        header[33] = (byte)((blockAlign >> 8) & 0xFF);
                         //bitsPerSample
                         header[34] = 16;
                         //subchunk2ID
@@ -517,10 +517,10 @@ namespace QuateRel
                         header[38] = 0x74;
                         header[39] = 0x61;
                         //subchunk2Size
-                        header[40] = (byte)(blockAlign & 0xFF);
-                        header[41] = (byte)((blockAlign >> 8) & 0xFF);
-                        header[42] = (byte)((blockAlign >> 16) & 0xFF);
-                        header[43] = (byte)((blockAlign >> 24) & 0xFF);
+                        header[40] = (byte)(dataSize & 0xFF);
+                        header[41] = (byte)((dataSize >> 8) & 0xFF);
+                        header[42] = (byte)((dataSize >> 16) & 0xFF);
+                        header[43] = (byte)((dataSize >> 24) & 0xFF);
 
                         // FileMode.Create overwrites an existing file with the same key.
                         FileStream recordingFile = new FileStream(string.Format(@"{0}\{1}.wav", recordingsFolder, key), FileMode.Create, FileAccess.ReadWrite, FileShare.ReadWrite);
@@ -535,9 +535,9 @@ namespace QuateRel
                         // with 0x57.
                         while (temp[0] != Communication.NO_DATA)
                         {
-                            // Requests the block numbered by reqStEdhi:reqStEdlo; the first block
-                            // is 1.
-                            if (usbConnection.SendUsbCommand(Communication.REQUEST_RECORDINGS, Communication.AUDIO_MICROFONE, reqStEdlo, reqStEdhi) == false)
+                            // Requests the block numbered by blockNumberHigh:blockNumberLow; the first
+                            // block is 1.
+                            if (usbConnection.SendUsbCommand(Communication.REQUEST_RECORDINGS, Communication.AUDIO_MICROFONE, blockNumberLow, blockNumberHigh) == false)
                             { bWrite.Close(); return false; }
 
                             Array.Clear(temp, 0, temp.Length);
@@ -558,7 +558,7 @@ namespace QuateRel
                             // A block counts only when its first byte is 0x56 and its number is
                             // echoed at bytes 4-5 and 1542-1543. Otherwise the same number is
                             // asked for again.
-                            if (temp[0] == Communication.RECORDINGS && temp[4] == reqStEdhi && temp[5] == reqStEdlo && temp[1542] == reqStEdhi && temp[1543] == reqStEdlo)
+                            if (temp[0] == Communication.RECORDINGS && temp[4] == blockNumberHigh && temp[5] == blockNumberLow && temp[1542] == blockNumberHigh && temp[1543] == blockNumberLow)
                             {
                                 // 1536 payload bytes per accepted block.
                                 for (int i = 6; i < 1542; i++)
@@ -566,27 +566,27 @@ namespace QuateRel
                                     auxBufferQueue.Enqueue(temp[i]);
                                 }
 
-                                reqStEdlo++;
+                                blockNumberLow++;
 
                                 // The counter wraps to 1 instead of reaching 0xFFFF, and the high
                                 // byte steps when the low byte rolls over to 0.
-                                if (reqStEdlo == 255 && reqStEdhi == 255)
+                                if (blockNumberLow == 255 && blockNumberHigh == 255)
                                 {
-                                    reqStEdlo = 1;
-                                    reqStEdhi = 0;
+                                    blockNumberLow = 1;
+                                    blockNumberHigh = 0;
                                 }
-                                if (reqStEdlo == 0)
-                                    reqStEdhi++;
+                                if (blockNumberLow == 0)
+                                    blockNumberHigh++;
 
                                 // Progress advances a fixed 1500 per accepted block.
                                 msg.pgBarMB.Value += 1500;
 
-                                if (auxBufferQueue.Count >= winD[key])
+                                if (auxBufferQueue.Count >= recordLengths[key])
                                 {
                                     // Bytes not consumed stay queued and start the next record. A
                                     // 4000-byte record takes three blocks (4608 bytes), leaving
                                     // 608.
-                                    for (int i = 0; i < (winD[key] / 2); i++)
+                                    for (int i = 0; i < (recordLengths[key] / 2); i++)
                                     {
                                         // The first queued byte is the high byte; BinaryWriter
                                         // then stores the sample little-endian, so 0x12, 0x34 land

@@ -121,9 +121,9 @@ namespace QuateRel
             // Returns false without writing anything when the endpoint cannot be opened. The
             // bootloader text goes through FormatFileToSend, the same conversion used for the
             // firmware.
-            bool isIsis = this.usbConnection.OpenUsbEp06Buffer();
+            bool endpointOpened = this.usbConnection.OpenUsbEp06Buffer();
 
-            if (isIsis)
+            if (endpointOpened)
             {
                 retValue = this.usbConnection.WriteUsbEp06Buffer(FormatFileToSend(filePath).ToArray());
             }
@@ -303,7 +303,7 @@ namespace QuateRel
         /// <returns></returns>
         private bool EraseFlash(MessageQuateRel msg)
         {
-            byte[] dummy = new byte[2048];
+            byte[] reply = new byte[2048];
 
             int i = 0;
 
@@ -329,15 +329,15 @@ namespace QuateRel
 
                     // Each step waits up to 10 × 500 ms = 5 s for a first byte of 0x08, 0x04 or
                     // 0x0C. Without one, i reaches 10 and the whole erase fails.
-                    dummy[0] = 0x00;
+                    reply[0] = 0x00;
                     for (i = 0; i < 10; i++)
                     {
                         Thread.Sleep(500);
-                        if (!this.usbConnection.ReadUsbEp02Buffer(out dummy, dummy.Length))
+                        if (!this.usbConnection.ReadUsbEp02Buffer(out reply, reply.Length))
                         {
                             return false;
                         }
-                        if (dummy[0] == Communication.ERASED_FLASH || dummy[0] == Communication.ERASED_SECTOR || dummy[0] == 0x0C)
+                        if (reply[0] == Communication.ERASED_FLASH || reply[0] == Communication.ERASED_SECTOR || reply[0] == 0x0C)
                         {
                             Debug.WriteLine("Apagou a memória flash na tentativa: {0}", pos);
                             break;
