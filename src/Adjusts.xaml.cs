@@ -372,9 +372,6 @@ namespace QuateRel
             // Matches 00 - 23
             Regex r = new Regex("^([0-9]|0[0-9]|1[0-9]|2[0-3]):[0-5][0-9]$");
 
-            // Matches 12 hour time
-            Regex r2 = new Regex("^(1[0-2]|0?[1-9]):[0-5][0-9]$");
-
             if (r.Match(txbHours.Text).Success)
             {
                 return true;
@@ -555,7 +552,7 @@ namespace QuateRel
 
             for (int i = 0; i < count; i++)
             {
-                sendCommand[i + size] = Convert.ToByte(msg[i]);
+                sendCommand[i + size] = msg[i];
             }
 
             if (usbConnection.OpenConnection(IsisChipInfo.ProductID, IsisChipInfo.VendorID))

@@ -196,7 +196,6 @@ namespace QuateRel
                         // reported. sendTx returns false when TX is null.
                         RXCharacteristic = characteristics.Where(x => x.Uuid.ToString() == (RXcharName)).FirstOrDefault();
                         TXCharacteristic = characteristics.Where(x => x.Uuid.ToString() == (TXcharName)).FirstOrDefault();
-                        characteristics = null;
                         
                         success = true;
                     }
@@ -320,8 +319,6 @@ namespace QuateRel
                 return result;
             }
 
-            var Characteristic = TXCharacteristic;
-
             var writer = CryptographicBuffer.CreateFromByteArray(message);
 
             // When the timeout expires the write is cancelled and throws.
@@ -329,7 +326,7 @@ namespace QuateRel
             GattCommunicationStatus stsResult;
             using (CancellationTokenSource CancelTokenForBluetooth = new CancellationTokenSource((int)TimeoutMiliseconds))
             {
-                stsResult = await Characteristic.WriteValueAsync(writer).AsTask(CancelTokenForBluetooth.Token);
+                stsResult = await TXCharacteristic.WriteValueAsync(writer).AsTask(CancelTokenForBluetooth.Token);
             }
 
             if (stsResult == GattCommunicationStatus.Success)
@@ -375,7 +372,7 @@ namespace QuateRel
             data.AddRange(input);
 
             // Validate package
-            if (ValidDownload == false && data.Count >= 11 && data[6] == 68)
+            if (ValidDownload == false && data.Count >= 11 && data[6] == HEADER)
             {
                 // DownloadPackageSize is big-endian in data[9..10] and info_crc is big-endian in
                 // data[4..5]. For example, 0x01 and 0x2C give a size of 300, so the frame counts
@@ -387,7 +384,6 @@ namespace QuateRel
             if (ValidDownload == true && data.Count >= (DownloadPackageSize + 4))
             {
                 stopwatch.Stop();
-                long elapsedms = stopwatch.ElapsedMilliseconds;
                 PackageReceived = true;
             }
         }
@@ -415,7 +411,7 @@ namespace QuateRel
 
             while (--count >= 0)
             {
-                crc = crc ^ (int)(ptr[offset] << 8);
+                crc = crc ^ (ptr[offset] << 8);
                 ++offset;
                 byte i = 8;
                 do

@@ -487,8 +487,6 @@ namespace QuateRel
             // error.
             string strfilepath = Operation.ExecutableFolder + @"\log";
             string strFormat = "{0} {1} - Error Code: {2} {3} {4}";
-            string stringWithLineBreaks = string.Format(strFormat, DateTime.Now.ToShortDateString(), DateTime.Now.ToLongTimeString(), e.Win32ErrorNumber, e.Win32ErrorString, Environment.StackTrace);
-            string underline = Environment.NewLine;
 
             if (!System.IO.File.Exists(strfilepath))
                 System.IO.File.Create(strfilepath).Dispose();

@@ -320,7 +320,6 @@ namespace QuateRel
 
             if (track != null)
             {
-                Thumb thumb = track.Thumb;
                 System.Windows.Shapes.Ellipse thumbEllipse = track.Thumb.Template.FindName("thumbEllipse", track.Thumb) as System.Windows.Shapes.Ellipse;
                 if (thumbEllipse != null)
                 {
@@ -455,7 +454,7 @@ namespace QuateRel
 
                         // Holds the data byte count for the header's data-size field: 32000 bytes
                         // gives length 16000 and dataSize 32000.
-                        uint dataSize = (uint)(length * blockAlign);
+                        uint dataSize = length * blockAlign;
 
                         // 36 header bytes after the size field plus data, e.g. 32036 for 32000
                         // data bytes.
