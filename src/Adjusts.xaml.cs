@@ -80,7 +80,7 @@ namespace QuateRel
             InitializeComponent();
 
             this.Visibility = visibility;
-            validation.IterationsDoneChanged += UpdateVolume;
+            validation.ButtonClicked += UpdateVolume;
             this.bwUpateClock.WorkerReportsProgress = true;
             this.bwUpateClock.WorkerSupportsCancellation = true;
             this.bwUpateClock.DoWork += UpdateClock_DoWork;

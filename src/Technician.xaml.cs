@@ -451,9 +451,9 @@ namespace QuateRel
 
             Queue<byte> listTmp = new Queue<byte>();
             
-            bool subIndex = false;
+            bool highDigitRead = false;
             char[] buffer = bReader.ReadChars(Convert.ToInt32(bReader.BaseStream.Length));
-            string tmpNum = string.Empty;
+            string highDigit = string.Empty;
 
             // Pode acontecer de ser somente um arquivo "bootloader".
             for (int i = 0; i < buffer.Length; i++)
@@ -462,15 +462,15 @@ namespace QuateRel
                 {
                     if (buffer[i] != '\n' && buffer[i] != 0x3)
                     {
-                        if (subIndex)
+                        if (highDigitRead)
                         {
-                            listTmp.Enqueue(byte.Parse(tmpNum + (Convert.ToString(buffer[i])), System.Globalization.NumberStyles.HexNumber));
+                            listTmp.Enqueue(byte.Parse(highDigit + (Convert.ToString(buffer[i])), System.Globalization.NumberStyles.HexNumber));
                         }
                         else
                         {
-                            tmpNum = Convert.ToString(buffer[i]);
+                            highDigit = Convert.ToString(buffer[i]);
                         }
-                        subIndex = !subIndex;
+                        highDigitRead = !highDigitRead;
                     }
                 }
             }

@@ -148,12 +148,12 @@ namespace QuateRel
             return true;
         }
         
-        public event EventHandler IterationsDoneChanged;
+        public event EventHandler ButtonClicked;
         public void Changed()
         {
-            if (IterationsDoneChanged != null)
+            if (ButtonClicked != null)
             {
-                IterationsDoneChanged(this, EventArgs.Empty);
+                ButtonClicked(this, EventArgs.Empty);
             }
         }
 
